@@ -1,0 +1,76 @@
+using Oblatix.ManicTime.Client.Plugins;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Groups;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.DayStartShifting;
+using Oblatix.ManicTime.Shared.ManicTimeGrammar;
+using Oblatix.ManicTime.Shared.Time;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    /// <summary>
+    /// Supplies a timeline's calendar events as activities, walking days from the last day back to
+    /// the first and giving the newest end time first within each day.
+    /// </summary>
+    public class GoogleCalendarActivityFetcher : IActivityFetcher
+    {
+        public GoogleCalendarActivityFetcher(
+            ITimelineEntityFactory timelineEntityFactory,
+            GoogleCalendarImporter googleCalendarImporter, 
+            GlobalAppSettings globalAppSettings)
+        {
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.googleCalendarImporter = googleCalendarImporter;
+            this.globalAppSettings = globalAppSettings;
+        }
+
+        public IEnumerable<Activity> Enumerate(
+            Oblatix.ManicTime.Plugins.Timelines.Timeline timeline,
+            int startDate,
+            int endDate,
+            string query,
+            DefaultNodeBehavior defaultNodeBehavior)
+        {
+            // The shift is read once per enumeration, so every day in the range uses the same day
+            // boundaries even if the setting changes mid-walk.
+            DayStartShift dayStartShift = this.globalAppSettings.GetSnapshot().GetDayStartShift();
+
+            // Dates are whole day numbers; if endDate is below startDate the loop never runs and
+            // nothing is returned.
+            int date = endDate;
+            while (date >= startDate)
+            {
+                GoogleCalendarImporter importer = googleCalendarImporter;
+                // The cast throws InvalidCastException for any other timeline type, and it is only
+                // reached once enumeration starts, not when Enumerate is called.
+                GoogleCalendarTimeline t = (GoogleCalendarTimeline)timeline;
+                Activity[] events =
+                    importer.GetEvents(
+                        t.TimelineKey,
+                        () => timelineEntityFactory.Create<Group>(timeline),
+                        () => timelineEntityFactory.Create<Activity>(timeline),
+                        t.CalendarsToShow,
+                        date.AsStartDateTime((TimeSpan)dayStartShift),
+                        date.AsEndDateTime((TimeSpan)dayStartShift));
+
+                // Events come back in importer order, so sorting here sets the newest-first order
+                // inside each day.
+                foreach (Activity a in events.OrderByDescending(e => e.EndTime))
+                {
+                    yield return a;
+                }
+
+                date -= 1;
+            }
+        }
+
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+        private readonly GoogleCalendarImporter googleCalendarImporter;
+        private readonly GlobalAppSettings globalAppSettings;
+    }
+}
