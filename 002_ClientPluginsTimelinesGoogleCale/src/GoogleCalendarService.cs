@@ -1,12 +1,12 @@
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using System.Collections.Generic;
-using Oblatix.ManicTime.Common;
+using Finkit.ManicTime.Common;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Calendar.v3;
 using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Services;
 using Google.Apis.Util.Store;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 using ManicTime.GoogleCalendar;
 using System;
 using System.Linq;
@@ -122,7 +122,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 Summary = calEntry.Summary,
                 Id = calEntry.Id,
                 Description = calEntry.Description,
-                BackgroundColor = new SolidColorBrush(ConvertColor(Oblatix.ManicTime.Shared.Helpers.ColorHelper.ToArgb(calEntry.BackgroundColor))),
+                BackgroundColor = new SolidColorBrush(ConvertColor(Finkit.ManicTime.Shared.Helpers.ColorHelper.ToArgb(calEntry.BackgroundColor))),
             };
         }
 

@@ -3,12 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
-using Oblatix.CyveTor.Common;
-using Oblatix.CyveTor.Plugins.Activities;
-using Oblatix.CyveTor.Shared.DayStartShifting;
-using Oblatix.CyveTor.Shared.Helpers;
-using Oblatix.CyveTor.Shared.Logging;
-using Oblatix.CyveTor.Shared.Reporting.ActivityReport;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.Reporting.ActivityReport;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
@@ -22,7 +22,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// Builds one activity per appointment that overlaps the range from to to, across all given
         /// calendars. Times are clamped to that range.
         /// </summary>
-        public static Activity[] GetEvents(List<OutlookCalendar> outlookCalendars, bool useCategories, Func<Oblatix.CyveTor.Plugins.Groups.Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, TimeSpan dayStartShift)
+        public static Activity[] GetEvents(List<OutlookCalendar> outlookCalendars, bool useCategories, Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, TimeSpan dayStartShift)
         {
             object missing = null;
             try
@@ -33,7 +33,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     {
                         // Attaches to a running client first. It only starts a new instance when
                         // attaching throws a COMException.
-                        missing = Oblatix.CyveTor.Common.Win32.COM.MarshalEx.GetActiveObject("Outlook.Application");
+                        missing = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject("Outlook.Application");
                     }
                     catch (FileNotFoundException ex)
                     {
@@ -47,7 +47,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         ApplicationLog.WriteError(ex);
 
                         // Let us try again since try-catch doesn't seems to be working
-                        missing = Oblatix.CyveTor.Common.Win32.COM.MarshalEx.GetActiveObject("Outlook.Application");
+                        missing = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject("Outlook.Application");
                     }
                 }
                 catch (COMException ex)
@@ -74,7 +74,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                     foreach (object category in categoryEnumerator)
                     {
-                        Oblatix.CyveTor.Plugins.Groups.Group group = getNewGroup();
+                        Finkit.ManicTime.Plugins.Groups.Group group = getNewGroup();
 
                         // Throws when the client reports a color index outside 0 to 25, and that
                         // exception is not caught here.
@@ -106,7 +106,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                     object items = folder.GetType().InvokeMember("Items", System.Reflection.BindingFlags.InvokeMethod, null, folder, null);
 
-                    Oblatix.CyveTor.Plugins.Groups.Group rootGroup = getNewGroup();
+                    Finkit.ManicTime.Plugins.Groups.Group rootGroup = getNewGroup();
                     rootGroup.Color = outlookCalendar.Color;
                     rootGroup.DisplayName = outlookCalendar.Name;
                     rootGroup.DisplayKey = rootGroup.DisplayName;
@@ -125,7 +125,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     object appointment = appointments.GetType().InvokeMember("GetFirst", System.Reflection.BindingFlags.InvokeMethod, null, appointments, null);
                     // Subject groups are rebuilt per calendar and keyed case-insensitively, so
                     // "Standup" and "standup" share one group within a calendar.
-                    Dictionary<string, Oblatix.CyveTor.Plugins.Groups.Group> noCategoryGroups = new Dictionary<string, Oblatix.CyveTor.Plugins.Groups.Group>();
+                    Dictionary<string, Finkit.ManicTime.Plugins.Groups.Group> noCategoryGroups = new Dictionary<string, Finkit.ManicTime.Plugins.Groups.Group>();
 
                     while (appointment != null)
                     {
@@ -161,7 +161,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                                 // its color is derived from that text.
                                 if (!noCategoryGroups.ContainsKey(rootName.ToLower()))
                                 {
-                                    Oblatix.CyveTor.Plugins.Groups.Group group = getNewGroup();
+                                    Finkit.ManicTime.Plugins.Groups.Group group = getNewGroup();
                                     group.DisplayName = rootName;
                                     group.DisplayKey = group.DisplayName;
                                     group.Color = RandomColorGenerator.GetRandomColor(rootName);

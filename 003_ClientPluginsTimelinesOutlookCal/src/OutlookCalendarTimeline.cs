@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
@@ -13,6 +13,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
     }
     public partial class OutlookCalendarTimeline : Timeline
     {
+        private const string PropertyOutlookCalendars = nameof(OutlookCalendars);
+        private const string PropertyUseCategories = nameof(UseCategories);
+
         /// <summary>
         /// Forwards all type and naming arguments unchanged to the base timeline.
         /// </summary>

@@ -19,7 +19,7 @@ namespace Plugins.Visio
 
         private readonly Dictionary<string, DocumentInfo> visioFiles = new Dictionary<string, DocumentInfo>();
 
-        private DocumentInfo GetDocumentInfo()
+        protected override DocumentInfo GetDocumentInfo()
         {
             dynamic application = null;
             DocumentInfo info = null;

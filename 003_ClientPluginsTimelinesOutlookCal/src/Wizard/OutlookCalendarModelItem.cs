@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using Oblatix.ManicTime.Common;
+using Finkit.ManicTime.Common;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 {
