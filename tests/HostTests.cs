@@ -14,7 +14,7 @@ public class HostTests
         using var test = new TestHost();
         var host = test.Host;
 
-        foreach (var name in new[] { "ManicTime/OutlookCalendar" })
+        foreach (var name in new[] { "ManicTime/ExchangeCalendar", "ManicTime/GoogleCalendar", "ManicTime/OutlookCalendar" })
         {
             Assert.Contains(name, host.TimelineTypes.TimelineTypes.Keys);
             Assert.NotNull(host.TimelineTypes.TimelineFactories[name]());

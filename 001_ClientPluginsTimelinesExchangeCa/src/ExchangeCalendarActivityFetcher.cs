@@ -45,7 +45,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// </summary>
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, DefaultNodeBehavior defaultNodeBehavior)
         {
-            var activities = office365CalenderService.GetEventsAsActivities(timeline, startDate, endDate);
+            var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeTimeline.AccessToken != null)
+                credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+            var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
+            IEnumerable<Activity> activities = ExchangeCalendarImporter.GetEvents(exchangeTimeline, () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline),
+                startDate.AsStartDateTime(dayStartShift), endDate.AsEndDateTime(dayStartShift), office365CalenderService, iIpe.Decrypt, dayStartShift);
             // Activities are returned in ascending end time, whatever order the calendar service
             // yields them in.
             activities = activities.OrderBy(a => a.EndTime);

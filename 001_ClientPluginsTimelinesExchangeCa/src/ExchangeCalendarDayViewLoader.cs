@@ -60,7 +60,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     {
                         Func<Group> groupFactory = () => timelineEntityFactory.Create<Group>(timeline);
                         Func<Activity> activityFactory = () => timelineEntityFactory.Create<Activity>(timeline);
-                        var data = office365CalenderService.GetEventsAsActivities(timeline, fromLocalTime, toLocalTime);
+                        var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+                        if (exchangeTimeline.AccessToken != null)
+                            credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+                        var data = ExchangeCalendarImporter.GetEvents(exchangeTimeline, groupFactory, activityFactory, fromLocalTime, toLocalTime, office365CalenderService, iIpe.Decrypt,
+                            globalAppSettings.GetSnapshot().GetDayStartShift());
                         var activities = data.OrderBy(a => a.EndTime);
                         // Each result carries only activities ordered by end time, an empty folder
                         // array and null for the last value.

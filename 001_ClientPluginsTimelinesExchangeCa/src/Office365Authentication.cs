@@ -7,7 +7,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 	using Finkit.ManicTime.Shared.Logging;
 	using Microsoft.Identity.Client;
 	using System;
-	using Finkit.ManicTime.Common.Exceptions;
 
 	public class Office365Authentication
 	{

@@ -72,8 +72,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // already had.
             AccessToken = timeline.AccessToken;
             // Each element of the stored cache is cast to byte one by one, so every value must lie
-            // in 0..255 for the bytes to round-trip; a null stored cache throws here.
-            SerializedTokenCache = timeline.SerializedTokenCache.Select(a => (byte)a).ToArray();
+            // in 0..255 for the bytes to round-trip; a timeline without a stored cache has none.
+            SerializedTokenCache = timeline.SerializedTokenCache?.Select(a => (byte)a).ToArray();
             SerializedTokenCacheFormat = timeline.SerializedTokenCacheFormat;
         }
         #endregion

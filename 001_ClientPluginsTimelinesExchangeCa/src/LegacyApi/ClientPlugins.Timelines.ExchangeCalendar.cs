@@ -11,7 +11,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 	{
 		public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
 		{
-			var endpoint = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+			// The setting EXCHANGE_EWS_URL (an environment variable) points the service elsewhere.
+			var endpoint = new Uri(Environment.GetEnvironmentVariable("EXCHANGE_EWS_URL") ?? "https://outlook.office365.com/EWS/Exchange.asmx");
 			// Basic credentials are only sent over HTTPS transport security.
 			var transport = new BasicHttpBinding
 			{

@@ -50,6 +50,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			}
 		}
 
+		public bool IsConnected { get { return ConnectionStatusVisible && ConnectionSuccessful; } }
+		public string ConnectionStatus { get { return !ConnectionStatusVisible ? "" : Error != null ? Error.Message : ConnectionSuccessful ? "Connected." : "Not connected."; } }
+
 		public GoogleCalendarListItem[] CalendarList { get { return calendarList; } set { if (calendarList == value) return; calendarList = value; OnPropertyChanged("CalendarList"); } }
 		public bool CalendarListVisible { get { return calendarListVisible; } set { if (calendarListVisible == value) return; calendarListVisible = value; OnPropertyChanged("CalendarListVisible"); } }
 		public string ConnectionErrorHelpTopic { get { return connectionErrorHelpTopic; } set { if (connectionErrorHelpTopic == value) return; connectionErrorHelpTopic = value; OnPropertyChanged("ConnectionErrorHelpTopic"); } }
