@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Client.Views.DayView;
-using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
@@ -50,7 +48,7 @@ switch (words.FirstOrDefault())
         {
             var activities = words[0] == "fetch"
                 ? host.SourceTypes.ActivityFetchers[timeline.TimelineType.Name].Enumerate(timeline, fromDay, toDay, null, DefaultNodeBehavior.Include).ToArray()
-                : Load(host.SourceTypes.DayViewLoaders[timeline.TimelineType.Name], timeline, fromDay.AsStartDateTime(shift), toDay.AsStartDateTime(shift));
+                : host.LoadDayView(timeline, fromDay.AsStartDateTime(shift), toDay.AsStartDateTime(shift));
             foreach (var activity in activities)
                 Console.WriteLine($"{activity.StartTime:yyyy-MM-dd HH:mm} - {activity.EndTime:yyyy-MM-dd HH:mm}  [{activity.Group?.DisplayName}]  {activity.DisplayName}{(activity.IsActive ? "" : "  (inactive)")}");
             Console.WriteLine($"{activities.Length} activities");
@@ -69,20 +67,6 @@ switch (words.FirstOrDefault())
     default:
         Console.WriteLine("usage: example [--content DIR] [--set KEY=VALUE]... list | day TYPE FROM TO [Property=Value]... | fetch TYPE FROM TO [Property=Value]... | document PROCESS TITLE [PID]");
         return 2;
-}
-
-// The day view: what the timeline's loader reports once it has loaded.
-static Activity[] Load(IDayViewLoader loader, Timeline timeline, DateTime from, DateTime to)
-{
-    var loaded = new TaskCompletionSource<Activity[]>();
-    loader.BeginLoad(new Dictionary<Timeline, object> { [timeline] = timeline.Timestamp }, from, to, (results, error) =>
-    {
-        if (error != null)
-            loaded.TrySetException(error);
-        else
-            loaded.TrySetResult(results[timeline].Activities);
-    });
-    return loaded.Task.Result;
 }
 
 // A typed property of the timeline takes the value converted (a list of names from "a,b"); any

@@ -55,6 +55,11 @@ namespace Google.Apis.Calendar.v3
             public ListRequest(IClientService service, string calendarId) : base(service, "calendars/{calendarId}/events")
             {
                 CalendarId = calendarId;
+            }
+
+            protected override void InitParameters()
+            {
+                base.InitParameters();
                 RequestParameters.Add("calendarId", new Parameter { Name = "calendarId", IsRequired = true, ParameterType = "path" });
                 RequestParameters.Add("timeMin", new Parameter { Name = "timeMin", IsRequired = false, ParameterType = "query" });
                 RequestParameters.Add("timeMax", new Parameter { Name = "timeMax", IsRequired = false, ParameterType = "query" });
@@ -75,8 +80,16 @@ namespace Google.Apis.Calendar.v3
         }
     }
 
-    public class GetRequest<TResponse>(IClientService service, string restPath) : ClientServiceRequest<TResponse>(service)
+    public class GetRequest<TResponse> : ClientServiceRequest<TResponse>
     {
+        private readonly string restPath;
+
+        public GetRequest(IClientService service, string restPath) : base(service)
+        {
+            this.restPath = restPath;
+            InitParameters();
+        }
+
         public override string MethodName => restPath;
         public override string RestPath => restPath;
         public override string HttpMethod => "GET";

@@ -9,6 +9,7 @@ using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
@@ -83,6 +84,23 @@ namespace Finkit.ManicTime.Client.Plugins
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The day view of one timeline: what its source type's loader reports once it has loaded,
+        /// or the error it reports.
+        /// </summary>
+        public Activity[] LoadDayView(Timeline timeline, DateTime from, DateTime to)
+        {
+            var loaded = new TaskCompletionSource<Activity[]>();
+            SourceTypes.DayViewLoaders[timeline.TimelineType.Name].BeginLoad(new Dictionary<Timeline, object> { [timeline] = timeline.Timestamp }, from, to, (results, error) =>
+            {
+                if (error != null)
+                    loaded.TrySetException(error);
+                else
+                    loaded.TrySetResult(results[timeline].Activities);
+            });
+            return loaded.Task.GetAwaiter().GetResult();
         }
 
         public void Dispose()
