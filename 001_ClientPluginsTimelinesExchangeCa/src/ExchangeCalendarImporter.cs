@@ -127,6 +127,9 @@ public static class ExchangeCalendarImporter
       // Unlike the token path, the start is compared after conversion to local time.
       if (calendarItemType.IsAllDayEvent && from.GetShiftedTime(dayStartShift) != calendarItemType.Start.ToLocalTime())
         continue;
+      // A timed item that lies wholly outside the range is passed over, as on the token path.
+      if (!calendarItemType.IsAllDayEvent && (calendarItemType.End.ToLocalTime() <= from || calendarItemType.Start.ToLocalTime() >= to))
+        continue;
       Activity activity = getNewActivity();
       activity.SourceId = calendarItemType.ItemId.Id;
       string location = string.IsNullOrEmpty(calendarItemType.Location) ? "" : " (" + calendarItemType.Location + ")";
