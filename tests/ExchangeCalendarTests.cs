@@ -1,4 +1,6 @@
 using ClientPlugins.Timelines.ExchangeCalendar;
+using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Shared.Time;
 using Finkit.ManicTime.Shared.ManicTimeGrammar;
 using Xunit;
@@ -48,6 +50,20 @@ public class ExchangeCalendarTests
         var activities = test.Host.LoadDayView(Timeline(test), StandIn.Day(15), StandIn.Day(16));
 
         Assert.Equal(["15 00:00-15 01:00 |Late call", "15 13:00-15 14:00 |Review", "15 00:00-16 00:00 |Holiday inactive"], StandIn.Lines(activities));
+    }
+
+    [Fact]
+    public void TheWizardShowsAnEditedTimelinesIntervalInMinutes()
+    {
+        using var test = new TestHost();
+        var timeline = Timeline(test);
+        timeline.UpdateInterval = TimeSpan.FromMinutes(15);
+        var wizard = (AddExchangeCalendarSourceTimelineViewModel)test.Host.SourceTypes.AddTimelineViewModelFactories["ManicTime/ExchangeCalendar"]();
+        wizard.State = new TimelineEditorWizardState { EditedTimeline = timeline };
+
+        wizard.OnViewLoaded(false);
+
+        Assert.Equal("15", wizard.UpdateInterval);
     }
 
     [Fact]

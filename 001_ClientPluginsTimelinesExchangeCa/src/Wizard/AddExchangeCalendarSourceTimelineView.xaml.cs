@@ -156,9 +156,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName)
                     ? Translation.Current[Strings.ClientPlugins_Timelines_ExchangeCalendar_Name]
                     : State.EditedTimeline.DisplayName;
-                // The interval is shown in whole seconds. For example, a 15-minute interval
-                // appears as "900".
-                UpdateInterval = State.EditedTimeline.UpdateInterval.TotalSeconds.ToString();
+                // The interval is shown in minutes, as the default is. For example, a 15-minute
+                // interval appears as "15".
+                UpdateInterval = State.EditedTimeline.UpdateInterval.TotalMinutes.ToString();
 
                 // An edited timeline on this page is always expected to be an
                 // ExchangeCalendarTimeline; any other type throws InvalidCastException here.
@@ -240,10 +240,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         /// </summary>
         protected override void OnCancel()
         {
-            if (_cts != null)
+            // Read once: TestConnection's finally block may clear _cts on a worker thread meanwhile.
+            var cts = _cts;
+            if (cts != null)
             {
-                _cts.Cancel();
-                _cts.Dispose();
+                cts.Cancel();
+                cts.Dispose();
                 OnCloseRequested(MessageButtons.Cancel);
             }
         }

@@ -38,8 +38,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             var timeline = (ExchangeCalendarTimeline)(State.EditedTimeline
                 ?? _timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.SourceTypeName));
             timeline.DisplayName = Title;
-            // OnViewLoaded shows the interval in whole seconds.
-            timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+            // The interval is given in minutes, as OnViewLoaded shows it.
+            timeline.UpdateInterval = TimeSpan.FromMinutes(int.Parse(UpdateInterval));
             timeline.Color = GetDefaultTimelineColor();
             timeline.AccessToken = _credentials.AccessToken;
             timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_credentials.ValidUntilUtc);
