@@ -27,8 +27,8 @@ public class GoogleCalendarTests
 
         var activities = test.Host.LoadDayView(Timeline(test), StandIn.Day(14), StandIn.Day(15));
 
-        // "Midnight" touches the day's start and is left out; "Other" was not asked for.
-        Assert.Equal(["14 10:00-14 11:00 Work|Review <Room 3>", "14 00:00-15 00:00 Home|Birthday"], StandIn.Lines(activities));
+        // "Late" runs past the day's end and is clipped to it; "Other" was not asked for.
+        Assert.Equal(["14 10:00-14 11:00 Work|Review <Room 3>", "14 00:00-14 01:00 Work|Midnight", "14 23:00-15 00:00 Work|Late", "14 00:00-15 00:00 Home|Birthday"], StandIn.Lines(activities));
         Assert.Equal(0xa4bdfc, activities[0].Group.Color);
     }
 
@@ -40,6 +40,7 @@ public class GoogleCalendarTests
         var activities = test.Host.SourceTypes.ActivityFetchers["ManicTime/GoogleCalendar"]
             .Enumerate(Timeline(test), StandIn.Day(14).AsDayNumber(), StandIn.Day(15).AsDayNumber(), null, DefaultNodeBehavior.Include);
 
-        Assert.Equal(["15 15:00-15 16:00 Work|Release", "14 00:00-15 00:00 Home|Birthday", "14 10:00-14 11:00 Work|Review <Room 3>"], StandIn.Lines(activities));
+        Assert.Equal(["15 15:00-15 16:00 Work|Release", "15 00:00-15 01:00 Work|Late", "14 23:00-15 00:00 Work|Late", "14 00:00-15 00:00 Home|Birthday",
+            "14 10:00-14 11:00 Work|Review <Room 3>", "14 00:00-14 01:00 Work|Midnight"], StandIn.Lines(activities));
     }
 }

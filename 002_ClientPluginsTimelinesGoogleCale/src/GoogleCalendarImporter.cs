@@ -39,15 +39,10 @@ public class GoogleCalendarImporter
             group.DisplayKey = group.DisplayName;
             group.Color = calendarEventGroup.Color;
 
-            // The day-start shift is applied to both bounds, so the event filter uses shifted day
-            // starts rather than raw from and to.
-            var dayStartShift = _globalAppSettings.GetSnapshot(null, true).GetDayStartShift();
-
-            // Timed events must start strictly after the shifted start and end strictly before the
-            // shifted end; events touching either boundary are dropped, while all-day events are
-            // always kept.
+            // Timed events must overlap the range and are clipped to it below; events that only
+            // touch a boundary are dropped, while all-day events are always kept.
             return calendarEventGroup.CalendarEvents
-                .Where(calendarEvent => calendarEvent.IsAllDay || (calendarEvent.StartTime.DateTime > from.AsStartDate(dayStartShift) && calendarEvent.EndTime.DateTime < to.AsStartDate(dayStartShift)))
+                .Where(calendarEvent => calendarEvent.IsAllDay || (calendarEvent.EndTime.DateTime > from && calendarEvent.StartTime.DateTime < to))
                 .Select(calendarEvent =>
                 {
                     var activity = createActivity();

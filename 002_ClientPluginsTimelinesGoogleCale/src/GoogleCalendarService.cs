@@ -73,9 +73,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             if (this.CalendarColors == null)
                 await SetCalendarColors(timelineKey);
 
+            using var calendarService = await GetCalendarService(timelineKey).ConfigureAwait(false);
             return 
                 await GoogleApiService.GetCalendarEventsAsync(
-                    await GetCalendarService(timelineKey).ConfigureAwait(false),
+                    calendarService,
                     from, 
                     to, 
                     calendarIds,
@@ -85,7 +86,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
         public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
         {
-            var calendarService = await GetCalendarService(timelineKey).ConfigureAwait(false);
+            using var calendarService = await GetCalendarService(timelineKey).ConfigureAwait(false);
             var calendarList = await GoogleApiService.GetCalendarListAsync(calendarService);
             // Every entry starts unchecked; the caller decides which calendars to select.
             return calendarList.Items.Select(cal => CreateCalListItem(cal)).ToArray();
@@ -93,13 +94,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
         private async Task SetCalendarColors(string timelineKey)
         {
-            var calendarService = await GetCalendarService(timelineKey).ConfigureAwait(false);
+            using var calendarService = await GetCalendarService(timelineKey).ConfigureAwait(false);
             CalendarColors = await GoogleApiService.GetColorsAsync(calendarService);
         }
 
         /// <summary>
         /// A new CalendarService is built on each call, and each one authorizes again, so a revoked
-        /// token is picked up on the next call.
+        /// token is picked up on the next call. The caller disposes it.
         /// </summary>
         private async Task<CalendarService> GetCalendarService(string timelineKey)
         {                

@@ -96,7 +96,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			if (!isNewTimeline)
 			{
 				Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current["Add Timeline/Google-Calendar"] : State.EditedTimeline.DisplayName;
-				await LoadCalendarList();
+				try
+				{
+					await LoadCalendarList();
+				}
+				catch (Exception exception)
+				{
+					Error = exception;
+				}
 			}
 			// Only a new timeline can be authorized. An edited one loads its calendars with the
 			// key it already has.
@@ -127,11 +134,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				// Cleared so that OnCancel after sign-in has finished does nothing.
 				connectionCancellationTokenSource = null;
 			}
-			// The calendar list is fetched even when sign-in failed or was cancelled. A failure
-			// here is reported separately.
+			// The calendar list is fetched only when sign-in gave a credential. A failure here is
+			// reported separately.
 			try
 			{
-				await LoadCalendarList();
+				if (credential != null)
+					await LoadCalendarList();
 			}
 			catch (Exception exception)
 			{
@@ -209,7 +217,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 			timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Add Timeline/Google-Calendar"];
 			timeline.UpdateInterval = TimeSpan.FromMinutes(1);
 
-			var calendarsToShow = CalendarList.Where(x => x.IsChecked).ToArray();
+			// Without a calendar list, as when loading it failed, no calendar is ticked.
+			var calendarsToShow = (CalendarList ?? new GoogleCalendarListItem[0]).Where(x => x.IsChecked).ToArray();
 			// At least one calendar must be ticked. The error is shown and the wizard stays on
 			// this page.
 			if (!calendarsToShow.Any())
