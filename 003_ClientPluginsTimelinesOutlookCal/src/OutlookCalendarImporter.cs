@@ -56,7 +56,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     missing = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
                 }
 
-                // The session is needed for shared calendars; the MAPI namespace is used for
+                // The session opens the chosen calendars by id; the MAPI namespace is used for
                 // categories and the default folder.
                 object session = missing.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, missing, new object[] { });
 
@@ -93,16 +93,16 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // there are no categories
                 }
 
-                // A coarse date-only filter on the client side. The precise overlap test is done
-                // per appointment below.
-                string restrictString = "(([Start] < '" + to.ToString("d") + "') AND ('" + from.ToString("d") + "' < [End]))";
+                // A coarse filter on the client side: the range end keeps its time, so appointments
+                // on its day before it stay. The precise overlap test is done per appointment below.
+                string restrictString = "(([Start] < '" + to.ToString("g") + "') AND ('" + from.ToString("d") + "' < [End]))";
                 foreach (OutlookCalendar outlookCalendar in outlookCalendars)
                 {
                     // A null id means the user's own default calendar, folder 9. Otherwise the id
-                    // is passed to GetSharedDefaultFolder.
+                    // is the folder's entry id from the folder listing.
                     object folder = outlookCalendar.OutlookCalendarId == null
                         ? ns.GetType().InvokeMember("GetDefaultFolder", System.Reflection.BindingFlags.InvokeMethod, null, ns, new object[] { 9 })
-                        : session.GetType().InvokeMember("GetSharedDefaultFolder", System.Reflection.BindingFlags.InvokeMethod, null, session, new object[] { outlookCalendar.OutlookCalendarId });
+                        : session.GetType().InvokeMember("GetFolderFromID", System.Reflection.BindingFlags.InvokeMethod, null, session, new object[] { outlookCalendar.OutlookCalendarId });
 
                     object items = folder.GetType().InvokeMember("Items", System.Reflection.BindingFlags.InvokeMethod, null, folder, null);
 
@@ -204,6 +204,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         appointment = appointments.GetType().InvokeMember("GetNext", System.Reflection.BindingFlags.InvokeMethod, null, appointments, null);
                     }
 
+                    Marshal.ReleaseComObject(appointments);
                     Marshal.ReleaseComObject(items);
                     Marshal.ReleaseComObject(folder);
                 }
@@ -269,7 +270,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     bool isCalendar = (int)itemType == 1;
                     if (isCalendar)
                     {
-                        ola.Add(new OutlookCalendarFolder() { Name = string.IsNullOrEmpty(tr) ? name.ToString() : tr + "\\" + (name == null ? null : name.ToString()), Id = folder.GetType().InvokeMember("StoreID", System.Reflection.BindingFlags.GetProperty, null, folder, new object[] { }).ToString() });
+                        ola.Add(new OutlookCalendarFolder() { Name = string.IsNullOrEmpty(tr) ? name.ToString() : tr + "\\" + (name == null ? null : name.ToString()), Id = folder.GetType().InvokeMember("EntryID", System.Reflection.BindingFlags.GetProperty, null, folder, new object[] { }).ToString() });
                     }
 
                     var msg = folder.GetType().InvokeMember("Folders", System.Reflection.BindingFlags.GetProperty, null, folder, new object[] { });
