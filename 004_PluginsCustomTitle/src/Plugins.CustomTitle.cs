@@ -95,9 +95,10 @@ public class CustomTitleFileWatcher
 	{
 		lock (this.lockObject)
 		{
-			// Only an event for the exact path counts, compared ignoring case. A null fileWatcher
-			// means Stop has run, so late events are dropped.
-			if (this.fileWatcher != null && string.Compare(eventArgs.FullPath, this.filePath, StringComparison.OrdinalIgnoreCase) == 0)
+			// Only an event for the exact path counts, compared ignoring case; a rename counts from
+			// either its old or its new path. A null fileWatcher means Stop has run, so late events
+			// are dropped.
+			if (this.fileWatcher != null && (string.Compare(eventArgs.FullPath, this.filePath, StringComparison.OrdinalIgnoreCase) == 0 || eventArgs is RenamedEventArgs renamed && string.Compare(renamed.OldFullPath, this.filePath, StringComparison.OrdinalIgnoreCase) == 0))
 			{
 				OnChanged();
 			}
