@@ -3,8 +3,6 @@ using System.Linq;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using ManicTime.GoogleCalendar;
-using Finkit.ManicTime.Shared.AppSettings;
-using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Reporting.ActivityReport;
 
 namespace ClientPlugins.Timelines.GoogleCalendar;
@@ -16,12 +14,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar;
 public class GoogleCalendarImporter
 {
     private readonly GoogleCalendarService _googleCalendarService;
-    private readonly GlobalAppSettings _globalAppSettings;
 
-    public GoogleCalendarImporter(GoogleCalendarService googleCalendarService, GlobalAppSettings globalAppSettings)
+    public GoogleCalendarImporter(GoogleCalendarService googleCalendarService)
     {
         _googleCalendarService = googleCalendarService;
-        _globalAppSettings = globalAppSettings;
     }
 
     public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
