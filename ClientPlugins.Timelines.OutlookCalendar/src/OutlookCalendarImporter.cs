@@ -24,7 +24,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// </summary>
         public static Activity[] GetEvents(List<OutlookCalendar> outlookCalendars, bool useCategories, Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, TimeSpan dayStartShift)
         {
-            object missing = null;
+            object outlookApplication = null;
             try
             {
                 try
@@ -33,7 +33,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     {
                         // Attaches to a running client first. It only starts a new instance when
                         // attaching throws a COMException.
-                        missing = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject("Outlook.Application");
+                        outlookApplication = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject("Outlook.Application");
                     }
                     catch (FileNotFoundException ex)
                     {
@@ -47,24 +47,24 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         ApplicationLog.WriteError(ex);
 
                         // Let us try again since try-catch doesn't seems to be working
-                        missing = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject("Outlook.Application");
+                        outlookApplication = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject("Outlook.Application");
                     }
                 }
                 catch (COMException ex)
                 {
                     ApplicationLog.WriteError(ex);
-                    missing = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                    outlookApplication = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
                 }
 
                 // The session opens the chosen calendars by id; the MAPI namespace is used for
                 // categories and the default folder.
-                object session = missing.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, missing, new object[] { });
+                object session = outlookApplication.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, outlookApplication, new object[] { });
 
                 List<Activity> converted = new List<Activity>();
 
                 OutlookGroups outlookGroups = new OutlookGroups();
 
-                object ns = missing.GetType().InvokeMember("GetNamespace", System.Reflection.BindingFlags.InvokeMethod, null, missing, new object[] { "MAPI" });
+                object ns = outlookApplication.GetType().InvokeMember("GetNamespace", System.Reflection.BindingFlags.InvokeMethod, null, outlookApplication, new object[] { "MAPI" });
 
                 try
                 {
@@ -218,9 +218,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             {
                 // The application object is released even when the import throws. The other COM
                 // objects are released only on success.
-                if (missing != null)
+                if (outlookApplication != null)
                 {
-                    Marshal.ReleaseComObject(missing);
+                    Marshal.ReleaseComObject(outlookApplication);
                 }
             }
         }
@@ -231,12 +231,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// </summary>
         public static List<OutlookCalendarFolder> GetAllCalendarFolders()
         {
-            object missing = null;
+            object outlookApplication = null;
             List<OutlookCalendarFolder> list = new List<OutlookCalendarFolder>();
             try
             {
-                missing = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
-                var ns = missing.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, missing, new object[] { });
+                outlookApplication = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                var ns = outlookApplication.GetType().InvokeMember("Session", System.Reflection.BindingFlags.GetProperty, null, outlookApplication, new object[] { });
                 var folders = ns.GetType().InvokeMember("Folders", System.Reflection.BindingFlags.GetProperty, null, ns, new object[] { });
                 GetAllFolders(list, "", folders, 0);
                 Marshal.ReleaseComObject(ns);
@@ -245,9 +245,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             }
             finally
             {
-                if (missing != null)
+                if (outlookApplication != null)
                 {
-                    Marshal.ReleaseComObject(missing);
+                    Marshal.ReleaseComObject(outlookApplication);
                 }
             }
         }
@@ -257,7 +257,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         /// beneath a calendar. Errors on one folder are logged and the walk continues with its
         /// siblings.
         /// </summary>
-        static void GetAllFolders(List<OutlookCalendarFolder> ola, string tr, object folders, int lvl)
+        static void GetAllFolders(List<OutlookCalendarFolder> calendarFolders, string parentPath, object folders, int level)
         {
             var folder = folders.GetType().InvokeMember("GetFirst", System.Reflection.BindingFlags.InvokeMethod, null, folders, null);
             while (folder != null)
@@ -270,16 +270,16 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     bool isCalendar = (int)itemType == 1;
                     if (isCalendar)
                     {
-                        ola.Add(new OutlookCalendarFolder() { Name = string.IsNullOrEmpty(tr) ? name.ToString() : tr + "\\" + (name == null ? null : name.ToString()), Id = folder.GetType().InvokeMember("EntryID", System.Reflection.BindingFlags.GetProperty, null, folder, new object[] { }).ToString() });
+                        calendarFolders.Add(new OutlookCalendarFolder() { Name = string.IsNullOrEmpty(parentPath) ? name.ToString() : parentPath + "\\" + (name == null ? null : name.ToString()), Id = folder.GetType().InvokeMember("EntryID", System.Reflection.BindingFlags.GetProperty, null, folder, new object[] { }).ToString() });
                     }
 
-                    var msg = folder.GetType().InvokeMember("Folders", System.Reflection.BindingFlags.GetProperty, null, folder, new object[] { });
-                    if (isCalendar || lvl <= 1)
+                    var subFolders = folder.GetType().InvokeMember("Folders", System.Reflection.BindingFlags.GetProperty, null, folder, new object[] { });
+                    if (isCalendar || level <= 1)
                     {
-                        GetAllFolders(ola, string.IsNullOrEmpty(tr) ? name.ToString() : tr + "\\" + (name == null ? null : name.ToString()), msg, lvl + 1);
+                        GetAllFolders(calendarFolders, string.IsNullOrEmpty(parentPath) ? name.ToString() : parentPath + "\\" + (name == null ? null : name.ToString()), subFolders, level + 1);
                     }
 
-                    Marshal.ReleaseComObject(msg);
+                    Marshal.ReleaseComObject(subFolders);
                 }
                 catch (Exception ex)
                 {

@@ -21,25 +21,25 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             }
         }
 
-        private OutlookCalendarFolder googleCalendarFolder;
+        private OutlookCalendarFolder outlookCalendarFolder;
 
         public OutlookCalendarFolder OutlookCalendarFolder
         {
-            get => googleCalendarFolder;
+            get => outlookCalendarFolder;
             set
             {
                 // Reference comparison; an equal but distinct folder object still raises a change
                 // notification.
-                if (googleCalendarFolder == value)
+                if (outlookCalendarFolder == value)
                     return;
 
-                googleCalendarFolder = value;
+                outlookCalendarFolder = value;
                 OnPropertyChanged(nameof(OutlookCalendarFolder));
             }
         }
         protected void OnPropertyChanged(string propertyName)
         {
-            PropertyChanged((object)this, new PropertyChangedEventArgs(propertyName));
+            PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         /// <summary>
