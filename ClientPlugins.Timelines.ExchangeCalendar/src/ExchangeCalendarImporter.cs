@@ -31,14 +31,14 @@ public static class ExchangeCalendarImporter
     // when an email address is stored as well, otherwise the token path is tried.
     if (timeline.Properties.TryGetValue("Credentials.Password", out var password)) {
       if (timeline.Properties.TryGetValue("EmailAddress", out var emailAddress))
-        return ExchangeCalendarImporter.GetActivitiesUsingOldWebService(getNewActivity, getNewGroup, ExchangeCalendarService.GetCalendarItems((string) emailAddress, decryptPassword((string) password), from.AddDays(-1.0), to.AddDays(1.0)).ToArray(), from, to, dayStartShift);
+        return GetActivitiesUsingOldWebService(getNewActivity, getNewGroup, ExchangeCalendarService.GetCalendarItems((string) emailAddress, decryptPassword((string) password), from.AddDays(-1.0), to.AddDays(1.0)).ToArray(), from, to, dayStartShift);
     }
     if (timeline.AccessToken != null) {
       // Items are requested from a day before to a day after the range so that events crossing the
       // range edges are still returned; they are clipped to the range later.
       CalendarItem[] calendarItems = office365CalenderService.GetCalendarItems(from.AddDays(-1.0), to.AddDays(1.0), timeline).Result;
       Office365TimeZone timezoneSetting = office365CalenderService.GetTimezoneSetting(timeline).Result;
-      return ExchangeCalendarImporter.GetActivitiesUsingGraphApi(getNewActivity, getNewGroup, calendarItems, from, to, dayStartShift, timezoneSetting);
+      return GetActivitiesUsingGraphApi(getNewActivity, getNewGroup, calendarItems, from, to, dayStartShift, timezoneSetting);
     }
     // Reached when neither a password with an email address nor an access token is present.
     throw new Exception("Source doesn't have authentication.");
@@ -60,11 +60,10 @@ public static class ExchangeCalendarImporter
     TimeZoneInfo timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timeZone.TimeZone);
     group.DisplayKey = group.DisplayName = "";
     group.SourceId = "";
-    group.Color = ColorHelper.RgbValuesToColor((byte) 239 /*0xEF*/, (byte) 118, (byte) 96 /*0x60*/);
-    CalendarItem[] calendarItemArray = result;
-    for (int index = 0; index < calendarItemArray.Length; ++index)
+    group.Color = ColorHelper.RgbValuesToColor(239, 118, 96);
+    for (int index = 0; index < result.Length; ++index)
     {
-      CalendarItem calendarItem = calendarItemArray[index];
+      CalendarItem calendarItem = result[index];
       // An all-day item is kept only when it starts exactly at the shifted day start, so items
       // from the padded neighbouring days are dropped.
       if (calendarItem.IsAllDay && from.GetShiftedTime(dayStartShift) != calendarItem.Start.DateTime)
@@ -83,10 +82,9 @@ public static class ExchangeCalendarImporter
       // Categories are appended as " [A, B]" only when the list is non-empty.
       string categoryNames = categories != null && categories.Count > 0 ? " [" + string.Join(", ", calendarItem.Categories) + "]" : "";
       activity.DisplayName = calendarItem.Subject + location + categoryNames;
-      string subject1 = calendarItem.Subject;
       activity.Group = group;
-      activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(subject1);
-      activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(subject1);
+      activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(calendarItem.Subject);
+      activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(calendarItem.Subject);
       // All-day items cover the whole requested range and are marked inactive.
       if (calendarItem.IsAllDay)
       {
@@ -120,7 +118,7 @@ public static class ExchangeCalendarImporter
     List<Activity> activityList = new List<Activity>();
     group.SourceId = "";
     group.DisplayKey = group.DisplayName = "";
-    group.Color = ColorHelper.RgbValuesToColor((byte) 239 /*0xEF*/, (byte) 118, (byte) 96 /*0x60*/);
+    group.Color = ColorHelper.RgbValuesToColor(239, 118, 96);
     for (int index = 0; index < result.Length; ++index)
     {
       CalendarItemType calendarItemType = result[index];
@@ -135,10 +133,9 @@ public static class ExchangeCalendarImporter
       string location = string.IsNullOrEmpty(calendarItemType.Location) ? "" : " (" + calendarItemType.Location + ")";
       string categoryNames = calendarItemType.Categories == null || calendarItemType.Categories.Length == 0 ? "" : " [" + string.Join(", ", calendarItemType.Categories) + "]";
       activity.DisplayName = calendarItemType.Subject + location + categoryNames;
-      string subject1 = calendarItemType.Subject;
       activity.Group = group;
-      activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(subject1);
-      activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(subject1);
+      activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(calendarItemType.Subject);
+      activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(calendarItemType.Subject);
       if (calendarItemType.IsAllDayEvent)
       {
         activity.StartTime = from;
@@ -155,8 +152,7 @@ public static class ExchangeCalendarImporter
         }
         else
         {
-          DateTime localStart = calendarItemType.Start.ToLocalTime();
-          activity.StartTime = localStart;
+          activity.StartTime = calendarItemType.Start.ToLocalTime();
         }
         if (to < calendarItemType.End.ToLocalTime())
         {
@@ -164,8 +160,7 @@ public static class ExchangeCalendarImporter
         }
         else
         {
-          DateTime localEnd = calendarItemType.End.ToLocalTime();
-          activity.EndTime = localEnd;
+          activity.EndTime = calendarItemType.End.ToLocalTime();
         }
       }
       activityList.Add(activity);

@@ -1,8 +1,7 @@
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
 	/// <summary>
-	/// Timeline and source type keys; the same literal string is also written inline at each
-	/// registration in the plugin.
+	/// Timeline and source type keys, under which the plugin registers each part.
 	/// </summary>
 	public class ExchangeCalendarLoaderPluginConstants
 	{

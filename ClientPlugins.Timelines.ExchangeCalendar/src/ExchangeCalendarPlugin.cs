@@ -20,22 +20,22 @@ public class ExchangeCalendarPlugin
 		createAddExchangeCalendarSourceTimelineViewModel,ExchangeCalendarActivityFetcher exchangeCalendarActivityFetcher)
 	{
 		// Several calendar timelines of this type can exist side by side.
-		TimelineType timelineType=new TimelineType(pluginContext.Spec,"ManicTime/ExchangeCalendar",()=>translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Name")).WithAllowMultipleInstances(
+		TimelineType timelineType=new TimelineType(pluginContext.Spec,ExchangeCalendarLoaderPluginConstants.TimelineTypeName,()=>translator.GetTranslation(Name)).WithAllowMultipleInstances(
 			allowMultipleInstances: true);
 		timelineTypeRegistry.RegisterTimeline(timelineType);
 		// Each new timeline instance gets its default display name from the timeline type.
-		timelineTypeRegistry.RegisterTimelineFactory("ManicTime/ExchangeCalendar",()=>new ExchangeCalendarTimeline(timelineType,"ExchangeCalendar","ExchangeCalendar",
+		timelineTypeRegistry.RegisterTimelineFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,()=>new ExchangeCalendarTimeline(timelineType,"ExchangeCalendar","ExchangeCalendar",
 			t=>t.TimelineType.GetDefaultDisplayName()));
 		// Entities of this timeline are single-group activities, which matches the one shared
 		// group the importer creates.
-		timelineTypeRegistry.RegisterTimelineEntityFactory("ManicTime/ExchangeCalendar",()=>new SingleGroupActivity());
-		sourceTypeRegistry.RegisterActivityFetcher("ManicTime/ExchangeCalendar",exchangeCalendarActivityFetcher);
-		sourceTypeRegistry.RegisterAddTimelineViewModelFactory("ManicTime/ExchangeCalendar",createAddExchangeCalendarSourceTimelineViewModel);
+		timelineTypeRegistry.RegisterTimelineEntityFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,()=>new SingleGroupActivity());
+		sourceTypeRegistry.RegisterActivityFetcher(ExchangeCalendarLoaderPluginConstants.SourceTypeName,exchangeCalendarActivityFetcher);
+		sourceTypeRegistry.RegisterAddTimelineViewModelFactory(ExchangeCalendarLoaderPluginConstants.SourceTypeName,createAddExchangeCalendarSourceTimelineViewModel);
 		// Every registration uses the same type key, so fetcher, wizard, source type and day view
 		// loader resolve to one another through it.
-		sourceTypeRegistry.RegisterSourceType(new SourceType("ManicTime/ExchangeCalendar",()=>translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Name"),2).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path(
+		sourceTypeRegistry.RegisterSourceType(new SourceType(ExchangeCalendarLoaderPluginConstants.SourceTypeName,()=>translator.GetTranslation(Name),2).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path(
 			"ClientPlugins.Timelines.ExchangeCalendar/Resources/add-timeline-google-calendar.svg").WithGetDescription(()=>translator.GetTranslation(
 			"ManicTime.Plugin.ExchangeCalendar.AddTimelineWizard.IntroductionText")));
-		sourceTypeRegistry.RegisterDayViewLoader("ManicTime/ExchangeCalendar",loader);
+		sourceTypeRegistry.RegisterDayViewLoader(ExchangeCalendarLoaderPluginConstants.SourceTypeName,loader);
 	}
 }

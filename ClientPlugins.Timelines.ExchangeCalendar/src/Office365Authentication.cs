@@ -35,9 +35,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			// so the bytes passed below are current.
 			application.UserTokenCache.SetAfterAccess(SaveTokenCache);
 
-			AuthenticationResult result;
-
-			result = await application
+			var result = await application
 				.AcquireTokenInteractive(AuthenticationConstants.GraphScopes)
 				.ExecuteAsync(cancellationToken);
 

@@ -37,18 +37,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             await this.RefreshTokenIfNeeded(timeline).ConfigureAwait(false);
 
-            var result = await this.dataAccessApi.GetCalendarItems(this.credentials.AccessToken, from, to).ConfigureAwait(false);
-
-            return result;
+            return await this.dataAccessApi.GetCalendarItems(this.credentials.AccessToken, from, to).ConfigureAwait(false);
         }
 
         public async Task<Office365TimeZone> GetTimezoneSetting(ExchangeCalendarTimeline timeline = null)
         {
             await this.RefreshTokenIfNeeded(timeline).ConfigureAwait(false);
 
-            var result = await this.dataAccessApi.GetCalendarTimeZoneSetting(this.credentials.AccessToken).ConfigureAwait(false);
-
-            return result;
+            return await this.dataAccessApi.GetCalendarTimeZoneSetting(this.credentials.AccessToken).ConfigureAwait(false);
         }
 
         private async Task RefreshTokenIfNeeded(ExchangeCalendarTimeline timeline, CancellationToken cancellationToken = default)

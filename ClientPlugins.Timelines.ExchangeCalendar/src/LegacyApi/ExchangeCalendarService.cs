@@ -41,7 +41,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 				Item = calendarView
 			};    
 
-			var findItemRequest = new FindItemRequest((ExchangeImpersonationType) null, (MailboxCultureType) null, (RequestServerVersion) null, (TimeZoneContextType) null, DateTimePrecisionType.Seconds, (ManagementRoleType) null, findItemType);
+			var findItemRequest = new FindItemRequest(null, null, null, null, DateTimePrecisionType.Seconds, null, findItemType);
 			FindItemResponse findItemResponseContent = client.FindItem(findItemRequest);
 			// Only the first response message is checked, since the request names a single folder.
 			if (findItemResponseContent.FindItemResponse1.ResponseMessages.Items[0].ResponseClass != ResponseClassType.Success)

@@ -32,7 +32,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
     public partial class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEditorWizardState>
     {
         private readonly ITimelineFactory _timelineFactory;
-        private readonly ITimelineEntityFactory _activityFactory;
+        private readonly ITimelineEntityFactory _timelineEntityFactory;
         private readonly Office365Authentication _authentication;
         private readonly Office365Credentials _credentials;
         private readonly Office365CalendarService _office365CalendarService;
@@ -131,7 +131,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             IPE iIpe, GlobalAppSettings globalAppSettings)
         {
             _timelineFactory = timelineFactory;
-            _activityFactory = timelineEntityFactory;
+            _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
             _authentication = authentication;
             _office365CalendarService = office365CalenderService;
