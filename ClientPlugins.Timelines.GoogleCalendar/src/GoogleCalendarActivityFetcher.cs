@@ -45,18 +45,17 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             int date = endDate;
             while (date >= startDate)
             {
-                GoogleCalendarImporter importer = googleCalendarImporter;
                 // The cast throws InvalidCastException for any other timeline type, and it is only
                 // reached once enumeration starts, not when Enumerate is called.
                 GoogleCalendarTimeline t = (GoogleCalendarTimeline)timeline;
                 Activity[] events =
-                    importer.GetEvents(
+                    googleCalendarImporter.GetEvents(
                         t.TimelineKey,
                         () => timelineEntityFactory.Create<Group>(timeline),
                         () => timelineEntityFactory.Create<Activity>(timeline),
                         t.CalendarsToShow,
-                        date.AsStartDateTime((TimeSpan)dayStartShift),
-                        date.AsEndDateTime((TimeSpan)dayStartShift));
+                        date.AsStartDateTime(dayStartShift),
+                        date.AsEndDateTime(dayStartShift));
 
                 // Events come back in importer order, so sorting here sets the newest-first order
                 // inside each day.

@@ -123,7 +123,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 Summary = calEntry.Summary,
                 Id = calEntry.Id,
                 Description = calEntry.Description,
-                BackgroundColor = new SolidColorBrush(ConvertColor(Finkit.ManicTime.Shared.Helpers.ColorHelper.ToArgb(calEntry.BackgroundColor))),
+                BackgroundColor = new SolidColorBrush(ConvertColor(ColorHelper.ToArgb(calEntry.BackgroundColor))),
             };
         }
 
