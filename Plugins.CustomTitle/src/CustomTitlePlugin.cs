@@ -11,8 +11,8 @@ namespace Plugins.CustomTitle;
 public class CustomTitlePlugin : IDisposable
 {
     private readonly CustomTitleRetreiver customTitleRetreiver;
-    private readonly JumpListRecentFileRetriever jumpListRecentFileRetreiver;
-    private readonly IDisposable removeAppSettingsChangedChangedDisposable;
+    private readonly JumpListRecentFileRetriever jumpListRecentFileRetriever;
+    private readonly IDisposable removeAppSettingsChangedDisposable;
 
 
     /// <summary>
@@ -21,7 +21,7 @@ public class CustomTitlePlugin : IDisposable
     /// </summary>
     public CustomTitlePlugin(GlobalAppSettings appSettings, JumpListRecentFileRetriever jumpListRecentFileRetriever, CustomTitleRetreiver customTitleRetreiver)
     {
-        jumpListRecentFileRetreiver = jumpListRecentFileRetriever;
+        this.jumpListRecentFileRetriever = jumpListRecentFileRetriever;
 
         void ApplyAppSettings(IGlobalAppSettingsSnapshot appSettingsSnapshot)
         {
@@ -43,7 +43,7 @@ public class CustomTitlePlugin : IDisposable
 
         // Moves the rules file from the RemoteTimelines folder to the local rules path. Every
         // failure is logged and swallowed so the plugin still starts.
-        void WriteDefaultCustomIsEnabled(string debugVersionRulesPath, string releaseVersionRulesPath)
+        void MoveDebugVersionRules(string debugVersionRulesPath, string releaseVersionRulesPath)
         {
             try
             {
@@ -87,17 +87,17 @@ public class CustomTitlePlugin : IDisposable
 
         // Runs after the migration, so a moved file counts as existing and defaults are written
         // only when no rules file is there at all.
-        void WriteDefaultRuleTemplate(string debugVersionRulesPath)
+        void WriteDefaultRuleTemplate(string rulesPath)
         {
             try
             {
-                if (!File.Exists(debugVersionRulesPath))
+                if (!File.Exists(rulesPath))
                 {
-                    EnsureDirectoryExists(debugVersionRulesPath);
+                    EnsureDirectoryExists(rulesPath);
 
-                    File.WriteAllText(debugVersionRulesPath, Resource.DefaultRules);
+                    File.WriteAllText(rulesPath, Resource.DefaultRules);
 
-                    ApplicationLog.WriteInfo("Uses default RULE file {0}", debugVersionRulesPath);
+                    ApplicationLog.WriteInfo("Uses default RULE file {0}", rulesPath);
                 }
             }
             catch (Exception ex)
@@ -107,12 +107,12 @@ public class CustomTitlePlugin : IDisposable
         }
 
         var remoteTimelinesDir = Path.Combine(appSettings.GetSnapshot().DataDir(), "RemoteTimelines");
-        WriteDefaultCustomIsEnabled(Path.Combine(remoteTimelinesDir, "CustomRules.txt"), customTitleRetreiver.GetLocalRulesFilePath());
+        MoveDebugVersionRules(Path.Combine(remoteTimelinesDir, "CustomRules.txt"), customTitleRetreiver.GetLocalRulesFilePath());
         WriteDefaultRuleTemplate(customTitleRetreiver.GetLocalRulesFilePath());
 
         // Applies the current snapshot first, since the subscription delivers only later changes.
         ApplyAppSettings(appSettings.GetSnapshot());
-        removeAppSettingsChangedChangedDisposable = appSettings.SafeSubscribe(ApplyAppSettings);
+        removeAppSettingsChangedDisposable = appSettings.SafeSubscribe(ApplyAppSettings);
 
         this.customTitleRetreiver = customTitleRetreiver;
     }
@@ -121,7 +121,7 @@ public class CustomTitlePlugin : IDisposable
     {
         // Ends the settings subscription before the retriever is disposed, so no late settings
         // change runs during teardown.
-        removeAppSettingsChangedChangedDisposable.Dispose();
+        removeAppSettingsChangedDisposable.Dispose();
         customTitleRetreiver.Dispose();
     }
 }

@@ -283,10 +283,10 @@ namespace Plugins.CustomTitle
             }
         }
 
-        internal static string GetTrimmedField(string[] sa, int index)
+        internal static string GetTrimmedField(string[] fields, int index)
         {
             // Pattern values must be non-empty and trimmed.
-            if (sa.Length > index && sa[index] is { } value && value.Trim() is { } trimmed && !string.IsNullOrEmpty(trimmed))
+            if (fields.Length > index && fields[index] is { } value && value.Trim() is { } trimmed && !string.IsNullOrEmpty(trimmed))
                 return trimmed;
 
             // Return null if not specified.
