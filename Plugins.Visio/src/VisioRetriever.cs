@@ -22,7 +22,6 @@ namespace Plugins.Visio
         protected override DocumentInfo GetDocumentInfo()
         {
             dynamic application = null;
-            DocumentInfo info = null;
             try
             {
                 application = MarshalEx.GetActiveObject("Visio.Application");
@@ -30,13 +29,12 @@ namespace Plugins.Visio
                 dynamic documentPath = ReflectionDynamicWrapperExtension.AsDynamic(activeDocument).FullName;
                 if (string.IsNullOrEmpty(documentPath))
                     return null;
-                info = new DocumentInfo
+                return new DocumentInfo
                 {
-                    DocumentGroupName = System.IO.Path.GetDirectoryName(documentPath),
+                    DocumentGroupName = Path.GetDirectoryName(documentPath),
                     DocumentName = documentPath,
                     DocumentType = "Visio document"
                 };
-                return info;
             }
             finally
             {
