@@ -34,7 +34,7 @@ switch (words.FirstOrDefault())
             Console.WriteLine($"source type {name}: fetcher {host.SourceTypes.ActivityFetchers.GetValueOrDefault(name)?.GetType().Name}, "
                 + $"day view loader {host.SourceTypes.DayViewLoaders.GetValueOrDefault(name)?.GetType().Name}, "
                 + $"wizard {host.SourceTypes.AddTimelineViewModelFactories.GetValueOrDefault(name)?.Invoke().GetType().Name}");
-        foreach (var retriever in host.Services.GetServices<IDocumentRetreiver>().OrderBy(r => r.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0))
+        foreach (var retriever in host.DocumentRetrievers)
             Console.WriteLine($"document retriever {retriever.GetType().Name}");
         return 0;
     case "day" or "fetch" when words.Count >= 4:

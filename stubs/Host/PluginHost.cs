@@ -64,13 +64,17 @@ namespace Finkit.ManicTime.Client.Plugins
 
         public ServiceProvider Services { get; }
 
+        /// <summary>The document retrievers, in ascending call order.</summary>
+        public IEnumerable<IDocumentRetreiver> DocumentRetrievers =>
+            Services.GetServices<IDocumentRetreiver>().OrderBy(r => r.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0);
+
         /// <summary>
         /// The first document that a retriever gives, asking them in ascending call order; a
         /// retriever that fails is logged and passed over.
         /// </summary>
         public DocumentInfo GetDocument(ApplicationInfo application)
         {
-            foreach (var retriever in Services.GetServices<IDocumentRetreiver>().OrderBy(r => r.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0))
+            foreach (var retriever in DocumentRetrievers)
             {
                 try
                 {
